@@ -5,7 +5,6 @@ using System.Security.Principal;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
-using Zenvitor.UtilityLibrary.Api.Common;
 
 #endregion
 

@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace UtilityLibrary.Api
 {
     public class ApiAuthorize
@@ -15,7 +17,7 @@ namespace UtilityLibrary.Api
         {
             // Sends the partner id, signing key and short-lived token as a JSON body; Post throws
             // ApiException unless the reply's return_code is 0.
-            return ApiClient.Post("https://passport.provider.example/oauth2/get", new
+            return ApiClient.Post(ConfigurationManager.AppSettings["OAuth2Url"] ?? "https://passport.provider.example/oauth2/get", new
             {
                 m = "TokenByValidate",
                 pn = pn,

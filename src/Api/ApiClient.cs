@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Text;
+using UtilityLibrary.Http;
 
 namespace UtilityLibrary.Api
 {

@@ -181,7 +181,7 @@ namespace UtilityLibrary.Http {
                         for (int i = 0; i < RefererUrl.Segments.Length - 1; i++) {
                             _url += RefererUrl.Segments[i];
                         }
-                        _url = _url = "/" + _result;
+                        _url = _url + _result;
                         _result = RefererUrl.Scheme + "://" + RefererUrl.Authority + _url;
                     } // end if
                 } // end if
