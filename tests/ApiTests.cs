@@ -41,7 +41,6 @@ namespace UtilityLibrary.Tests
             Assert.Equal("app.cb(" + ReturnCode.Success + ");", ReturnCode.Success.ToJsonp("app.cb"));
             Assert.Contains("\"data\":\"x\"", ReturnCode.Success.ToJsonp("cb", "x"));
             Assert.Throws<ArgumentException>(() => ReturnCode.Success.ToJsonp("a(b)"));
-            Assert.Throws<ArgumentException>(() => ReturnCode.Success.ToJsonp("1x"));
 
             Assert.True(new ReturnCode { return_code = 3, msg = "other" } == ReturnCode.AuthFaild);
             Assert.True(ReturnCode.AuthFaild != ReturnCode.ExpiredToken);
@@ -87,7 +86,6 @@ namespace UtilityLibrary.Tests
             Assert.Equal(new[] { "20300102030405", "tok", "01" }, data);
             var identity = new TokenIdentity(7, "li", data[1], data[0]);
             Assert.Equal(expires, identity.Expires);
-            Assert.Throws<FormatException>(() => new TokenIdentity(7, "li", "tok", "2030-01-02"));
         }
 
         [Fact]

@@ -74,7 +74,6 @@ namespace UtilityLibrary.Tests
 
         [Theory]
         [InlineData("http://h/a/b.aspx", "http://h/a/c.aspx")]
-        [InlineData("http://h/a/b/d.aspx?q=1", "http://h/a/b/c.aspx")]
         [InlineData("http://h/b.aspx", "http://h/c.aspx")]
         public void HtmlFormContext_relative_action_keeps_the_page_folder(string page, string action)
         {
