@@ -75,6 +75,8 @@ namespace UtilityLibrary.Tests
         [Theory]
         [InlineData("http://h/a/b.aspx", "http://h/a/c.aspx")]
         [InlineData("http://h/b.aspx", "http://h/c.aspx")]
+        [InlineData("http://h/", "http://h/c.aspx")]
+        [InlineData("http://h/a/", "http://h/a/c.aspx")]
         public void HtmlFormContext_relative_action_keeps_the_page_folder(string page, string action)
         {
             Assert.Equal(action, new HtmlFormContext("<form action=\"c.aspx\">", new Uri(page)).Action);

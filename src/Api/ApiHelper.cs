@@ -12,9 +12,12 @@ namespace UtilityLibrary.Api
         /// <returns></returns>
         public static string StreamToString(this Stream stream)
         {
-            // Needs a stream that supports Length. Returns the bytes as Base64, not decoded text.
+            // Needs a stream that supports Length and Position. Reads it whole from its start, as
+            // many times as Read takes, and returns the bytes as Base64, not decoded text.
             var bytes = new byte[stream.Length];
-            stream.Read(bytes, 0, (int) stream.Length);
+            stream.Position = 0;
+            int read = 0, n;
+            while (read < bytes.Length && (n = stream.Read(bytes, read, bytes.Length - read)) > 0) read += n;
             return Convert.ToBase64String(bytes);
 
         }

@@ -16,8 +16,6 @@ namespace UtilityLibrary.Api
     [Obsolete("Oauth2的方法太多了，而且不应该出现在Api类库里", true)]
     public class OAuth2RoleAttribute : AuthorizeAttribute
     {
-        private string _token;
-
         /// <summary>
         /// OAuth2服务器域名或IP及端口
         /// </summary>
@@ -59,6 +57,7 @@ namespace UtilityLibrary.Api
             bool result = base.AuthorizeCore(httpContext);
             
             TokenIdentity Identity = null;
+            string _token = null;
 
             if (!result)
             {
@@ -69,7 +68,7 @@ namespace UtilityLibrary.Api
                 try
                 {
                     dynamic result2 = ApiClient.Post(
-                        string.Format("http://{0}/oauth2/get", OAuth2Domain),
+                        string.Format("https://{0}/oauth2/get", OAuth2Domain),
                         new b<string, string, string, string>("TokenbyToken", Pn, Pk, token));
 
                     if (!((string)result2.pn).StartsWith("0")) return false;

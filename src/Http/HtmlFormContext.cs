@@ -176,9 +176,9 @@ namespace UtilityLibrary.Http {
                         _result = RefererUrl.Scheme + "://" + RefererUrl.Authority + _result;
                     } else {
                         string _url = "";
-                        // Collects every segment but the last, the directory of the referring
-                        // page, e.g. "/", "x/" for "/x/y".
-                        for (int i = 0; i < RefererUrl.Segments.Length - 1; i++) {
+                        // Collects the directory of the referring page: every segment but the
+                        // last, or all when the path ends in "/", e.g. "/", "x/" for "/x/y" or "/x/".
+                        for (int i = 0; i < RefererUrl.Segments.Length - (RefererUrl.AbsolutePath.EndsWith("/", StringComparison.Ordinal) ? 0 : 1); i++) {
                             _url += RefererUrl.Segments[i];
                         }
                         _url = _url + _result;
