@@ -178,7 +178,8 @@ namespace UtilityLibrary.Http {
                         string _url = "";
                         // Collects the directory of the referring page: every segment but the
                         // last, or all when the path ends in "/", e.g. "/", "x/" for "/x/y" or "/x/".
-                        for (int i = 0; i < RefererUrl.Segments.Length - (RefererUrl.AbsolutePath.EndsWith("/", StringComparison.Ordinal) ? 0 : 1); i++) {
+                        int _folders = RefererUrl.Segments.Length - (RefererUrl.AbsolutePath.EndsWith("/", StringComparison.Ordinal) ? 0 : 1);
+                        for (int i = 0; i < _folders; i++) {
                             _url += RefererUrl.Segments[i];
                         }
                         _url = _url + _result;
