@@ -5,8 +5,6 @@ using System.Security.Principal;
 using System.Web.Security;
 using System.Globalization;
 using System.Configuration;
-using AspHelper;
-using SoltaVexClass;
 
 namespace UtilityLibrary.Api
 {
@@ -69,7 +67,13 @@ namespace UtilityLibrary.Api
                 {
                     dynamic result2 = ApiClient.Post(
                         string.Format("https://{0}/oauth2/get", OAuth2Domain),
-                        new b<string, string, string, string>("TokenbyToken", Pn, Pk, token));
+                        new
+                        {
+                            m = "TokenbyToken",
+                            pn = Pn,
+                            key = Pk,
+                            token = token
+                        });
 
                     if (!((string)result2.pn).StartsWith("0")) return false;
 
