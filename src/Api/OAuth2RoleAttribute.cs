@@ -65,7 +65,7 @@ namespace UtilityLibrary.Api
 
                 try
                 {
-                    dynamic result2 = ApiClient.Post(
+                    dynamic tokeninfo = ApiClient.Post(
                         string.Format("https://{0}/oauth2/get", OAuth2Domain),
                         new
                         {
@@ -75,18 +75,18 @@ namespace UtilityLibrary.Api
                             token = token
                         });
 
-                    if (!((string)result2.pn).StartsWith("0")) return false;
+                    if (!((string)tokeninfo.pn).StartsWith("0")) return false;
 
-                    int userId = result2.user_id;
-                    string userLoginId = result2.user_loginid;
-                    var userExpire = DateTime.ParseExact((string)result2.expires_in
+                    int userId = tokeninfo.user_id;
+                    string userLoginId = tokeninfo.user_loginid;
+                    var userExpire = DateTime.ParseExact((string)tokeninfo.expires_in
                         , "yyyyMMddHHmmss"
                         , CultureInfo.CurrentCulture);
-                    var ticketExpire = DateTime.ParseExact((string)result2.user_expires_in
+                    var ticketExpire = DateTime.ParseExact((string)tokeninfo.user_expires_in
                         , "yyyyMMddHHmmss"
                         , CultureInfo.CurrentCulture);
-                    string roles = result2.user_role;
-                    _token = result2.access_token;
+                    string roles = tokeninfo.user_role;
+                    _token = tokeninfo.access_token;
                     var ticket = TicketHelper.GetTicket(userId, userLoginId, userExpire, ticketExpire, _token, roles);
 
                     var cookie = new HttpCookie(FormsAuthentication.FormsCookieName, FormsAuthentication.Encrypt(ticket));
@@ -97,7 +97,7 @@ namespace UtilityLibrary.Api
                     Identity = new TokenIdentity(userId
                         , userLoginId
                         , _token
-                        , (string)result2.user_expires_in);
+                        , (string)tokeninfo.user_expires_in);
 
                     httpContext.User = new RolePrincipal(Identity, roles);
                 }
