@@ -64,9 +64,9 @@ namespace UtilityLibrary.Api
         public string InvokeCmd<T>()
         {
             // A missing receiver yields the cmd parameter error instead of throwing.
-            return ((dynamic) _receiver) == null
+            return _receiver == null
                        ? ReturnCode.ParamaterError.ToString("cmd")
-                       : ((dynamic) _receiver).InvokeCmd((T) _api, new object());
+                       : _receiver.InvokeCmd((T) _api, new object());
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace UtilityLibrary.Api
         /// </summary>
         public string InvokeCmd()
         {
-            if ((dynamic) _receiver == null)
+            if (_receiver == null)
             {
                 return ReturnCode.ParamaterError.ToString("cmd");
             }
@@ -82,10 +82,10 @@ namespace UtilityLibrary.Api
             if (_api is CmdApi)
             {
                 // The cast makes the dynamic call bind to the InvokeCmd(CmdApi, object) overload.
-                return ((dynamic) _receiver).InvokeCmd((CmdApi) _api, new object());
+                return _receiver.InvokeCmd((CmdApi) _api, new object());
             }
 
-            return ((dynamic)_receiver).InvokeCmd(_api, new object());
+            return _receiver.InvokeCmd(_api, new object());
         }
 
         /// <summary>
@@ -95,11 +95,11 @@ namespace UtilityLibrary.Api
         /// <returns></returns>
         public string InvokeCmd(object obj)
         {
-            if ((dynamic)_receiver == null)
+            if (_receiver == null)
             {
                 return ReturnCode.ParamaterError.ToString("cmd");
             }
-            return _api is CmdApi ? ((dynamic)_receiver).InvokeCmd((CmdApi)_api, obj) : ((dynamic)_receiver).InvokeCmd(_api, obj);
+            return _api is CmdApi ? _receiver.InvokeCmd((CmdApi)_api, obj) : _receiver.InvokeCmd(_api, obj);
         }
     }
     /// <summary>
