@@ -29,12 +29,12 @@ namespace UtilityLibrary.Api
                 return true;
 
             StreamReader reader = new StreamReader(controllerContext.HttpContext.Request.InputStream);
-            string b = reader.ReadToEnd();
+            string body = reader.ReadToEnd();
             // Rewinds the body so later model binding can read it again.
             controllerContext.HttpContext.Request.InputStream.Position = 0;
             // Only matches "cmd":"value" written without spaces around the colon.
             var regx = new Regex("\"cmd\":\"(.*?)\"");
-            var result = regx.Match(b);
+            var result = regx.Match(body);
             if (result.Success && _cmds.Contains(result.Result("$1").ToLower())) 
                 return true;
             return false;
