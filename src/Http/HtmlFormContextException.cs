@@ -40,8 +40,7 @@ namespace UtilityLibrary.Http {
                 // Prefixes the fixed text to every message, including the default one from the
                 // parameterless constructor, so callers always see that the form could not be
                 // submitted.
-                string _result = base.Message;
-                return "构造的表单无法提交。" + _result;
+                return "构造的表单无法提交。" + base.Message;
             }
         }
     }
