@@ -55,7 +55,6 @@ namespace UtilityLibrary.Api
             bool result = base.AuthorizeCore(httpContext);
             
             TokenIdentity Identity = null;
-            string _token = null;
 
             if (!result)
             {
@@ -86,8 +85,8 @@ namespace UtilityLibrary.Api
                         , "yyyyMMddHHmmss"
                         , CultureInfo.CurrentCulture);
                     string roles = tokeninfo.user_role;
-                    _token = tokeninfo.access_token;
-                    var ticket = TicketHelper.GetTicket(userId, userLoginId, userExpire, ticketExpire, _token, roles);
+                    string accessToken = tokeninfo.access_token;
+                    var ticket = TicketHelper.GetTicket(userId, userLoginId, userExpire, ticketExpire, accessToken, roles);
 
                     var cookie = new HttpCookie(FormsAuthentication.FormsCookieName, FormsAuthentication.Encrypt(ticket));
                     cookie.Expires = userExpire;
@@ -96,7 +95,7 @@ namespace UtilityLibrary.Api
 
                     Identity = new TokenIdentity(userId
                         , userLoginId
-                        , _token
+                        , accessToken
                         , (string)tokeninfo.user_expires_in);
 
                     httpContext.User = new RolePrincipal(Identity, roles);
@@ -126,8 +125,6 @@ namespace UtilityLibrary.Api
                         var userState = identity.Ticket.UserData.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
                         if (userState.Length != 3) return false;
-
-                        _token = userState[1];
 
                         Identity = new TokenIdentity(Convert.ToInt32(userArr[0])
                         , userArr[1]
